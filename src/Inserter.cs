@@ -27,7 +27,7 @@ namespace SWFastenersAddin
                 int e = 0;
                 // Reactivated by title without a rebuild, so loading a part does not trigger work
                 // on the user's document.
-                app.ActivateDoc3(before.GetTitle(), true,
+                app.ActivateDoc3(before.GetTitle(), false,
                     (int)swRebuildOnActivation_e.swDontRebuildActiveDoc, ref e);
             }
         }
