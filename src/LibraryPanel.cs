@@ -12,7 +12,6 @@ namespace SWFastenersAddin
     /// into the active assembly.</summary>
     public class LibraryPanel : UserControl
     {
-        private readonly ISldWorks app;
         private readonly Catalog catalog;
         private readonly bool nl = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "nl";
         internal readonly TextBox search = new TextBox { Width = 230 };
@@ -26,7 +25,6 @@ namespace SWFastenersAddin
 
         public LibraryPanel(ISldWorks app, string dllDir)
         {
-            this.app = app;
             // A catalog that cannot be loaded throws up to ConnectToSW, which reports it.
             catalog = Catalog.Load(Path.Combine(dllDir, "catalog.json"), dllDir);
             var parts = catalog.Parts;
